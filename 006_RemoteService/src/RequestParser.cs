@@ -171,6 +171,7 @@ namespace RemoteService
                         switch (url[2].ToLower())
                         {
                             case "all":
+                                eventHandler.ConfigurationFile.Monitors.ForEach(monitor => monitor.ScanNow());
                                 return response = MonitorsXML(eventHandler.ConfigurationFile.Monitors);
                             case "monitor":
                                 break;

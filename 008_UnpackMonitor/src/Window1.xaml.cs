@@ -103,6 +103,7 @@ namespace UnpackMonitor
             }
 
             Configurate();
+            AddDirectoryFromArg(_addMonitorFolderAtStartup, _addUnpackFolderAtStartup, _config.StandardSettings.StandardMonitorSettings.TimeInterval);
 
             if (_config.StandardSettings.AutoInstallUpdate)
             {
@@ -256,7 +257,7 @@ namespace UnpackMonitor
         {
             var d = new UseMainThread(() =>
             {
-                var id = (string) e;
+                var id = e.ToString();
                 foreach (var loadedmonitor in _monitorCollection)
                 {
                     if (loadedmonitor.MonitorId == id)
@@ -283,7 +284,7 @@ namespace UnpackMonitor
         {
             var d = new UseMainThread(() =>
             {
-                var id = (string) e;
+                var id = e.ToString();
 
                 foreach (var loadedmonitor in _monitorCollection)
                 {
@@ -324,8 +325,8 @@ namespace UnpackMonitor
 
         public void InitUpdateHandler()
         {
-            _updateHelper = new UpdateHelper(_config.Version, UpdateLocation);
-            _updateHelper.DownloadFinished += NotifyUserOnUpdate;
+            _updateHelper = new UpdateHelper(_config.Version, UpdateLocation, _config.SavePath);
+            _updateHelper.DownloadFinished += () => Dispatcher.Invoke(new UseMainThread(NotifyUserOnUpdate));
             _updateHelper.CheckDone += () =>
                                            {
                                                var d = new UseMainThread(() => { updateStatus.Text = "None"; });
@@ -819,7 +820,7 @@ namespace UnpackMonitor
                                 UnpackSubFiles = setting.UnpackSubFolders ? "On" : "Off",
                                 SizeLimit = setting.SizeLimit ? "On" : "Off",
                                 DelRarFHD = setting.RemoveFilesFromHdd ? "On" : "Off",
-                                Delete = (setting.DeleteMode == DeleteMode.Simple ? "Permanent" : setting.DeleteMode == DeleteMode.Recyclebin ? "Recycle bin" : setting.DeleteMode == DeleteMode.Custom ? "Custom" : "Recycle bin"),
+                                Delete = (setting.DeleteMode == DeleteMode.Permanent ? "Permanent" : setting.DeleteMode == DeleteMode.RecycleBin ? "Recycle bin" : setting.DeleteMode == DeleteMode.Custom ? "Custom" : "Recycle bin"),
                                 ScanTime = setting.TimeInterval.ToString(),
                                 NextScan = " - ",
                                 MonitorId = _monitorCollection[_monitorCollection.Count-1].MonitorId
@@ -957,7 +958,7 @@ namespace UnpackMonitor
         private void UpdateFolderItem(FolderViewItem folderViewItem, CompressedFilesMonitor monitor)
         {
             folderViewItem.MoveVideo = monitor.StandardMonitorSettings.MoveVideoFiles ? "On" : "Off";
-            folderViewItem.Delete = (monitor.StandardMonitorSettings.DeleteMode == DeleteMode.Simple ? "Permanent" : monitor.StandardMonitorSettings.DeleteMode == DeleteMode.Recyclebin ? "Recycle bin" : monitor.StandardMonitorSettings.DeleteMode == DeleteMode.Custom ? "Custom" : "Off");
+            folderViewItem.Delete = (monitor.StandardMonitorSettings.DeleteMode == DeleteMode.Permanent ? "Permanent" : monitor.StandardMonitorSettings.DeleteMode == DeleteMode.RecycleBin ? "Recycle bin" : monitor.StandardMonitorSettings.DeleteMode == DeleteMode.Custom ? "Custom" : "Off");
             folderViewItem.SizeLimit = monitor.StandardMonitorSettings.SizeLimit ? "On" : "Off";
             folderViewItem.DelRarFHD = monitor.StandardMonitorSettings.RemoveFilesFromHdd ? "On" : "Off";
             folderViewItem.UnpackSubFiles = monitor.StandardMonitorSettings.UnpackSubFolders ? "On" : "Off";
@@ -968,6 +969,9 @@ namespace UnpackMonitor
 
         private void monitor_FoundNewFile(CompressedFileInfo newFile)
         {
+            // Subscribed once, here on the scan's thread, before the monitor goes on to unpack it
+            newFile.StatusChanged -= item_statusChanged;
+            newFile.StatusChanged += item_statusChanged;
             var d = new UseMainThread(delegate
                                           {
                                               if (newFile == null)
@@ -986,11 +990,10 @@ namespace UnpackMonitor
                                                                               PackedSize = newFile.CompactFileInfo.FileSize.ToString(),
                                                                               Password = newFile.Password,
                                                                               Path = newFile.UnpackDirectoryPath,
-                                                                              Status = (newFile.UnpackStatus == CompressedFileInfo.Status.Done ? "Done" : newFile.UnpackStatus == CompressedFileInfo.Status.Skipped ? "Skipped" : newFile.UnpackStatus == CompressedFileInfo.Status.Test ? "Testing" : newFile.UnpackStatus == CompressedFileInfo.Status.Unpacking ? "Unpacking" : "New"),
+                                                                              Status = (newFile.UnpackStatus == CompressedFileInfo.Status.Done ? "Done" : newFile.UnpackStatus == CompressedFileInfo.Status.Skipped ? "Skipped" : newFile.UnpackStatus == CompressedFileInfo.Status.Testing ? "Testing" : newFile.UnpackStatus == CompressedFileInfo.Status.Unpacking ? "Unpacking" : "New"),
                                                                               RarFileId = newFile.Id,
                                                                               MonitorId = newFile.MonitorId
                                                                           });
-                                                  newFile.StatusChanged += item_statusChanged;
                                               }
 
                                               CurrentFileName.Text = "";
@@ -1011,7 +1014,6 @@ namespace UnpackMonitor
 
             var d = new UseMainThread(delegate
                                           {
-                                              bool set = true;
                                               try
                                               {
                                                   CompressedFilesMonitor monitor = null;
@@ -1092,7 +1094,6 @@ namespace UnpackMonitor
                                                           if (!File.Exists(compressedFileInfo.CompactFileInfo.FullFileName))
                                                           {
                                                               _fileCollection.Remove(webFile);
-                                                              set = false;
                                                           }
                                                           else
                                                           {
@@ -1107,10 +1108,6 @@ namespace UnpackMonitor
                                               {
                                                   if (_config.StandardSettings.StandardMonitorSettings.UseLogging && _config.StandardSettings.StandardMonitorSettings.UseDeveloperLog)
                                                       ErrorLogger.noteError("Window1.item_statusChanged: " + e.Message, ErrorLogger.LogType.Error, _config.StandardSettings.StandardMonitorSettings.StoreInformationInDb);
-                                              }
-                                              if (set)
-                                              {
-                                                  compressedFileInfo.StatusChanged += item_statusChanged;
                                               }
                                           });
             Dispatcher.BeginInvoke(d);

@@ -18,11 +18,11 @@ namespace UnpackMonitor.Domain {
 		public event NotifyUserWithoutParameters DownloadFinished;
 		public event NotifyUserWithoutParameters CheckDone;
 
-		public UpdateHelper(string currentVersion, string updateUrl) {
+		public UpdateHelper(string currentVersion, string updateUrl, string updateLocation) {
 			UpdateUrl = updateUrl;
 			CurrentVersion = currentVersion;
 			UpdateFilename = "Update.exe";
-			UpdateLocation = Environment.CurrentDirectory;
+			UpdateLocation = updateLocation;
 
 			_updateTimer = new System.Timers.Timer {
 				Interval = 1000 * 60 * 60,// 1 hour

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using Decompresser;
 using Filters;
-using GalveLin.FTP;
+using Lord_Lanlelio_Production.FTP;
 using Plugin;
 using mssw = System.Windows;
 
@@ -56,7 +56,7 @@ namespace UnpackMonitor.Windows
             // throws while the window is loading.
             switch (StandardMonitorSettings.DeleteMode)
             {
-                case FileHolder.DeleteMode.DeletePermanently:
+                case FileHolder.DeleteMode.Permanent:
                     PermanentlyDelete.IsChecked = true;
                     break;
                 case FileHolder.DeleteMode.RecycleBin:
@@ -175,7 +175,7 @@ namespace UnpackMonitor.Windows
             }
             else if (PermanentlyDelete.IsChecked.Value)
             {
-                StandardMonitorSettings.DeleteMode = FileHolder.DeleteMode.DeletePermanently;
+                StandardMonitorSettings.DeleteMode = FileHolder.DeleteMode.Permanent;
             }
             else if (RecycleBin.IsChecked.Value)
             {
