@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+// The code under test keeps its state in singletons and the current folder, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace UnpackMonitor.Tests
+{
+    internal static class TestSupport
+    {
+        /// <summary>
+        /// Puts the zip plug-in in Plugins\Zip under the current folder, where DecompressorFactory loads
+        /// plug-ins from; call before the factory is first used.
+        /// </summary>
+        public static void EnsureZipPlugin()
+        {
+            var folder = Path.Combine(Environment.CurrentDirectory, "Plugins", "Zip");
+            Directory.CreateDirectory(folder);
+            var plugin = typeof(ZipPlugin.ZipDecompressor).Assembly.Location;
+            var target = Path.Combine(folder, Path.GetFileName(plugin));
+            if (!File.Exists(target))
+                File.Copy(plugin, target);
+        }
+
+        public static string NewFolder(params string[] parts)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "um-tests", Guid.NewGuid().ToString("N"), Path.Combine(parts));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>
+        /// Writes a zip at path holding one text file named entryName.
+        /// </summary>
+        public static string MakeZip(string path, string entryName)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (var archive = ZipFile.Open(path, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(archive.CreateEntry(entryName).Open()))
+            {
+                writer.Write("content of " + entryName);
+            }
+
+            return path;
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Sends one raw request to a local port, once it listens, and returns the whole answer.
+        /// </summary>
+        public static string Exchange(int port, string request)
+        {
+            var client = new TcpClient();
+            for (var attempt = 0; !client.Connected; attempt++)
+            {
+                try
+                {
+                    client.Connect("127.0.0.1", port);
+                }
+                catch (SocketException) when (attempt < 50)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+
+            using (client)
+            {
+                var stream = client.GetStream();
+                var bytes = Encoding.ASCII.GetBytes(request);
+                stream.Write(bytes, 0, bytes.Length);
+                return new StreamReader(stream, Encoding.ASCII).ReadToEnd();
+            }
+        }
+    }
+
+    /// <summary>
+    /// A small HTTP server on 127.0.0.1: answers each request with the body that respond gives for its
+    /// request target (404 when it gives null); it also takes proxy requests, whose target is a whole URL.
+    /// </summary>
+    internal sealed class LocalHttpServer : IDisposable
+    {
+        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly Func<string, byte[]> _respond;
+        public readonly List<string> Requests = new List<string>();
+
+        public LocalHttpServer(Func<string, byte[]> respond)
+        {
+            _respond = respond;
+            _listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        public int Port
+        {
+            get { return ((IPEndPoint)_listener.LocalEndpoint).Port; }
+        }
+
+        public string Url
+        {
+            get { return "http://127.0.0.1:" + Port; }
+        }
+
+        private void Serve()
+        {
+            try
+            {
+                while (true)
+                {
+                    using (var client = _listener.AcceptTcpClient())
+                    {
+                        var stream = client.GetStream();
+                        var reader = new StreamReader(stream, Encoding.ASCII);
+                        var target = reader.ReadLine().Split(' ')[1];
+                        while (!string.IsNullOrEmpty(reader.ReadLine()))
+                        {
+                        }
+
+                        lock (Requests)
+                            Requests.Add(target);
+                        var body = _respond(target);
+                        var head = Encoding.ASCII.GetBytes((body == null ? "HTTP/1.1 404 Not Found" : "HTTP/1.1 200 OK") +
+                                                           "\r\nContent-Length: " + (body == null ? 0 : body.Length) + "\r\nConnection: close\r\n\r\n");
+                        stream.Write(head, 0, head.Length);
+                        if (body != null)
+                            stream.Write(body, 0, body.Length);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // The listener was stopped.
+            }
+        }
+
+        public void Dispose()
+        {
+            _listener.Stop();
+        }
+    }
+}
