@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using APIHandler;
 using Configuration;
 using FileHolder;
 using Monitor;
@@ -73,13 +75,22 @@ namespace UnpackMonitor.Tests
         }
 
         [Fact]
-        public void NoteErrorAppendsItsLineToTheLog()
+        public void NoteErrorAppendsItsLineToTheLogAndSendsItWhenAsked()
         {
             var message = "logged " + Guid.NewGuid();
+            var proxy = ApiHandler.Client.Proxy;
+            using (var server = new LocalHttpServer(target => new byte[0]))
+            {
+                ApiHandler.Client.Proxy = new WebProxy(server.Url);
+                ErrorLogger.noteError(message, ErrorLogger.LogType.GeneralError, false);
+                ErrorLogger.noteError("sent " + message, ErrorLogger.LogType.Error, true);
+                ApiHandler.Client.Proxy = proxy;
 
-            ErrorLogger.noteError(message, ErrorLogger.LogType.GeneralError, false);
-
-            Assert.Contains(File.ReadAllLines("umlog.txt"), line => line.EndsWith("GeneralError: " + message));
+                Assert.Contains(File.ReadAllLines("umlog.txt"), line => line.EndsWith("GeneralError: " + message));
+                Assert.Contains(File.ReadAllLines("umlog.txt"), line => line.EndsWith("Error: sent " + message));
+                Assert.Contains(server.Requests, request => request.Contains("method=stats.saveerror&message=sent%20" + message.Replace(" ", "%20")));
+                Assert.Single(server.Requests);
+            }
         }
     }
 }

@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using APIHandler;
 using Configuration;
 using Decompresser;
 using FileHolder;
@@ -94,6 +97,33 @@ namespace UnpackMonitor.Tests
 
             Assert.True(File.Exists(Path.Combine(filtered, "movie", "movie.txt")));
             Assert.True(File.Exists(Path.Combine(_output, "sub", "other", "other.txt")));
+        }
+
+        [Fact]
+        public void PasswordsComeFromThePasswordFileAndTheApi()
+        {
+            TestSupport.MakeZip(Input("locked.zip"), "locked.txt");
+            var proxy = ApiHandler.Client.Proxy;
+            using (var server = new LocalHttpServer(target => target.Contains("method=stats.getpassword&filename=locked.zip") ? Encoding.UTF8.GetBytes("<r><Passwords>secret</Passwords></r>") : null))
+            {
+                try
+                {
+                    ApiHandler.Client.Proxy = new WebProxy(server.Url);
+                    Scan(NewMonitor(s =>
+                    {
+                        s.StoreInformationInDb = true;
+                        s.PasswordPath = "passwords.txt";
+                    }));
+                }
+                finally
+                {
+                    ApiHandler.Client.Proxy = proxy;
+                }
+            }
+
+            Assert.Equal("passwords.txt", _found.Single().PasswordFilePath);
+            Assert.Equal(new[] { "secret" }, _found.Single().PasswordsFromDatabase);
+            Assert.Equal(CompressedFileInfo.Status.Done, _found.Single().UnpackStatus);
         }
 
         [Fact]
