@@ -56,6 +56,13 @@ namespace UnpackMonitor.Tests
         }
 
         [Fact]
+        public void PluginsLoadFromTheirFoldersAndAMarkedFolderIsRemoved()
+        {
+            Assert.Equal(".zip", DecompressorFactory.Instance.Decompressors.Single().Extension);
+            Assert.False(Directory.Exists(Path.Combine(Environment.CurrentDirectory, "Plugins", "Removed")));
+        }
+
+        [Fact]
         public void ScanNowUnpacksEachNewArchiveOnce()
         {
             TestSupport.MakeZip(Input("first.zip"), "first.txt");

@@ -15,18 +15,26 @@ namespace UnpackMonitor.Tests
 {
     internal static class TestSupport
     {
+        private static bool _pluginsPlaced;
+
         /// <summary>
         /// Puts the zip plug-in in Plugins\Zip under the current folder, where DecompressorFactory loads
-        /// plug-ins from; call before the factory is first used.
+        /// plug-ins from, and a copy in Plugins\Removed marked for removal; call before the factory is first used.
         /// </summary>
         public static void EnsureZipPlugin()
         {
-            var folder = Path.Combine(Environment.CurrentDirectory, "Plugins", "Zip");
-            Directory.CreateDirectory(folder);
+            if (_pluginsPlaced)
+                return;
+            _pluginsPlaced = true;
             var plugin = typeof(ZipPlugin.ZipDecompressor).Assembly.Location;
-            var target = Path.Combine(folder, Path.GetFileName(plugin));
-            if (!File.Exists(target))
-                File.Copy(plugin, target);
+            foreach (var name in new[] { "Zip", "Removed" })
+            {
+                var folder = Path.Combine(Environment.CurrentDirectory, "Plugins", name);
+                Directory.CreateDirectory(folder);
+                File.Copy(plugin, Path.Combine(folder, Path.GetFileName(plugin)), true);
+            }
+
+            File.WriteAllText(Path.Combine(Environment.CurrentDirectory, "Plugins", "Removed", "removeplugin.txt"), "");
         }
 
         public static string NewFolder(params string[] parts)
