@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Net;
 using System.Text;
 using APIHandler;
 using Xunit;
@@ -23,31 +22,24 @@ namespace UnpackMonitor.Tests
         [Fact]
         public void ApiAnswersAreReadAndAnUnreachableServerGivesEmptyResults()
         {
-            var proxy = ApiHandler.Client.Proxy;
-            try
+            using (var server = new LocalHttpServer(Answer))
+            using (new ApiProxy(server.Url))
             {
-                using (var server = new LocalHttpServer(Answer))
-                {
-                    ApiHandler.Client.Proxy = new WebProxy(server.Url);
+                var plugin = ApiHandler.GetPlugins().Single();
+                Assert.Equal("Zip", plugin.PluginName);
+                Assert.Equal(".zip", plugin.Extension);
+                Assert.Equal("2.0", plugin.Version);
+                Assert.Equal("http://plugins/zip.dll", plugin.PluginUrl);
+                Assert.Null(plugin.Description);
+                Assert.Equal("Add a folder", ApiHandler.GetHelpTopics()["Start"]);
+                Assert.Equal(new[] { "secret", "other" }, ApiHandler.GetPasswords("my file.rar"));
+            }
 
-                    var plugin = ApiHandler.GetPlugins().Single();
-                    Assert.Equal("Zip", plugin.PluginName);
-                    Assert.Equal(".zip", plugin.Extension);
-                    Assert.Equal("2.0", plugin.Version);
-                    Assert.Equal("http://plugins/zip.dll", plugin.PluginUrl);
-                    Assert.Null(plugin.Description);
-                    Assert.Equal("Add a folder", ApiHandler.GetHelpTopics()["Start"]);
-                    Assert.Equal(new[] { "secret", "other" }, ApiHandler.GetPasswords("my file.rar"));
-                }
-
-                ApiHandler.Client.Proxy = new WebProxy("http://127.0.0.1:" + TestSupport.FreePort());
+            using (new ApiProxy("http://127.0.0.1:" + TestSupport.FreePort()))
+            {
                 Assert.Empty(ApiHandler.GetPlugins());
                 Assert.Empty(ApiHandler.GetHelpTopics());
                 Assert.Empty(ApiHandler.GetPasswords("my file.rar"));
-            }
-            finally
-            {
-                ApiHandler.Client.Proxy = proxy;
             }
         }
     }

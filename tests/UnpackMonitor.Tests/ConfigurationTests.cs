@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using APIHandler;
 using Configuration;
 using FileHolder;
 using Monitor;
@@ -78,13 +76,11 @@ namespace UnpackMonitor.Tests
         public void NoteErrorAppendsItsLineToTheLogAndSendsItWhenAsked()
         {
             var message = "logged " + Guid.NewGuid();
-            var proxy = ApiHandler.Client.Proxy;
             using (var server = new LocalHttpServer(target => new byte[0]))
+            using (new ApiProxy(server.Url))
             {
-                ApiHandler.Client.Proxy = new WebProxy(server.Url);
                 ErrorLogger.noteError(message, ErrorLogger.LogType.GeneralError, false);
                 ErrorLogger.noteError("sent " + message, ErrorLogger.LogType.Error, true);
-                ApiHandler.Client.Proxy = proxy;
 
                 Assert.Contains(File.ReadAllLines("umlog.txt"), line => line.EndsWith("GeneralError: " + message));
                 Assert.Contains(File.ReadAllLines("umlog.txt"), line => line.EndsWith("Error: sent " + message));

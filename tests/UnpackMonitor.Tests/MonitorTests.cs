@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using APIHandler;
 using Configuration;
 using Decompresser;
 using FileHolder;
@@ -47,6 +45,11 @@ namespace UnpackMonitor.Tests
         private void Scan(CompressedFilesMonitor monitor)
         {
             monitor.ScanNow();
+            WaitForScan();
+        }
+
+        private void WaitForScan()
+        {
             Assert.True(_scanDone.WaitOne(20000), "the scan did not end");
         }
 
@@ -110,22 +113,14 @@ namespace UnpackMonitor.Tests
         public void PasswordsComeFromThePasswordFileAndTheApi()
         {
             TestSupport.MakeZip(Input("locked.zip"), "locked.txt");
-            var proxy = ApiHandler.Client.Proxy;
             using (var server = new LocalHttpServer(target => target.Contains("method=stats.getpassword&filename=locked.zip") ? Encoding.UTF8.GetBytes("<r><Passwords>secret</Passwords></r>") : null))
+            using (new ApiProxy(server.Url))
             {
-                try
+                Scan(NewMonitor(s =>
                 {
-                    ApiHandler.Client.Proxy = new WebProxy(server.Url);
-                    Scan(NewMonitor(s =>
-                    {
-                        s.StoreInformationInDb = true;
-                        s.PasswordPath = "passwords.txt";
-                    }));
-                }
-                finally
-                {
-                    ApiHandler.Client.Proxy = proxy;
-                }
+                    s.StoreInformationInDb = true;
+                    s.PasswordPath = "passwords.txt";
+                }));
             }
 
             Assert.Equal("passwords.txt", _found.Single().PasswordFilePath);
@@ -204,7 +199,7 @@ namespace UnpackMonitor.Tests
             File.Delete(Path.Combine(_output, "old.txt"));
             TestSupport.MakeZip(Input("new.zip"), "new.txt");
             loaded.Start();
-            Assert.True(_scanDone.WaitOne(20000), "the scan did not end");
+            WaitForScan();
             loaded.Stop();
 
             Assert.False(loaded.IsRunning);

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using APIHandler;
 using Xunit;
 
 // The code under test keeps its state in singletons and the current folder, so the tests run one at a time.
@@ -93,6 +94,24 @@ namespace UnpackMonitor.Tests
                 stream.Write(bytes, 0, bytes.Length);
                 return new StreamReader(stream, Encoding.ASCII).ReadToEnd();
             }
+        }
+    }
+
+    /// <summary>
+    /// Sends ApiHandler's requests through the proxy at url until disposed.
+    /// </summary>
+    internal sealed class ApiProxy : IDisposable
+    {
+        private readonly IWebProxy _previous = ApiHandler.Client.Proxy;
+
+        public ApiProxy(string url)
+        {
+            ApiHandler.Client.Proxy = new WebProxy(url);
+        }
+
+        public void Dispose()
+        {
+            ApiHandler.Client.Proxy = _previous;
         }
     }
 
