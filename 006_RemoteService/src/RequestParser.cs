@@ -174,7 +174,9 @@ namespace RemoteService
                                 eventHandler.ConfigurationFile.Monitors.ForEach(monitor => monitor.ScanNow());
                                 return response = MonitorsXML(eventHandler.ConfigurationFile.Monitors);
                             case "monitor":
-                                break;
+                                var scanned = eventHandler.ConfigurationFile.Monitors.Where(monitor => monitor.MonitorId == url[3]).ToList();
+                                scanned.ForEach(monitor => monitor.ScanNow());
+                                return response = MonitorsXML(scanned);
                             default:
                                 response = "Unknown request, please check your URL, or use /help";
                                 break;

@@ -45,6 +45,9 @@ namespace UnpackMonitor.Tests
             monitor.ScanDone += (id, time) => scanned.Set();
             Assert.Contains(monitor.MonitorId, Get("/Scan/All"));
             Assert.True(scanned.Wait(20000));
+            scanned.Reset();
+            Assert.Contains("<MonitorId>" + monitor.MonitorId + "</MonitorId>", Get("/Scan/Monitor/" + monitor.MonitorId));
+            Assert.True(scanned.Wait(20000));
 
             Assert.Contains("Unable to parse id", Get("/Monitor/Pause/first"));
             Assert.Contains("/Monitor/PauseAll", Get("/help"));
