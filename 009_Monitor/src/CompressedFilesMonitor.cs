@@ -290,9 +290,13 @@ namespace Monitor
         private void Upload(string localFolder, string remoteFolder)
         {
             var credentials = new NetworkCredential(FTPHost.Username, FTPHost.Password);
-            var root = string.Format("ftp://{0}:{1}/{2}", FTPHost.Host, FTPHost.Port, remoteFolder.Replace('\\', '/').Trim('/')).TrimEnd('/');
+            var root = string.Format("ftp://{0}:{1}", FTPHost.Host, FTPHost.Port);
+            foreach (var level in remoteFolder.Split(Separators, StringSplitOptions.RemoveEmptyEntries))
+            {
+                root += "/" + level;
+                MakeFtpDirectory(root, credentials);
+            }
 
-            MakeFtpDirectory(root, credentials);
             foreach (var directory in Directory.GetDirectories(localFolder, "*", System.IO.SearchOption.AllDirectories))
             {
                 MakeFtpDirectory(root + "/" + RelativePath(localFolder, directory).Replace('\\', '/'), credentials);
