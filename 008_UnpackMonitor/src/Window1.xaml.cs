@@ -105,6 +105,11 @@ namespace UnpackMonitor
             Configurate();
             AddDirectoryFromArg(_addMonitorFolderAtStartup, _addUnpackFolderAtStartup, _config.StandardSettings.StandardMonitorSettings.TimeInterval);
 
+            if (File.Exists(_config.SavePath + "\\update.exe"))
+            {
+                File.Delete(_config.SavePath + "\\update.exe");
+            }
+
             if (_config.StandardSettings.AutoInstallUpdate)
             {
                 InitUpdateHandler();
@@ -115,11 +120,6 @@ namespace UnpackMonitor
             if (_config.StandardSettings.TrayStartupState)
             {
                 WindowState = WindowState.Minimized;
-            }
-
-            if (File.Exists(_config.SavePath + "\\update.exe"))
-            {
-                File.Delete(_config.SavePath + "\\update.exe");
             }
 
             disabled.IsChecked = true;
@@ -458,7 +458,10 @@ namespace UnpackMonitor
         private void Updates_Click(object sender, RoutedEventArgs e)
         {
                 updateStatus.Text = "Checking";
-                _updateHelper.CheckAsync();
+                if (_updateHelper == null)
+                    InitUpdateHandler();
+                else
+                    _updateHelper.CheckAsync();
         }
 
         private void Donate_click(object sender, RoutedEventArgs e)
