@@ -848,7 +848,8 @@ namespace UnpackMonitor
                                           {
                                               MonitoredPath = monitorPath,
                                               UnpackPath = destinationPath,
-                                              TimeInterval = scanTime
+                                              TimeInterval = scanTime,
+                                              ApprovedTypes = DecompressorFactory.Instance.Decompressors.Select(decompressor => decompressor.Extension).ToList()
                                           };
 
                         var monitor = new CompressedFilesMonitor(setting);
@@ -858,6 +859,10 @@ namespace UnpackMonitor
                         _monitorCollection.Add(monitor);
 
                         _folderCollection.Add(new FolderViewItem(_config.StandardSettings.StandardMonitorSettings, scanTime, monitorPath, monitor.MonitorId));
+
+                        _config.Monitors = _monitorCollection.ToList();
+                        _config.Directories = _folderCollection.ToList();
+                        _config.SaveChanges();
                     }
                 }
             });
