@@ -920,7 +920,7 @@ namespace UnpackMonitor
             {
                 if (FolderView.SelectedIndex != -1 && _folderCollection[FolderView.SelectedIndex].MonitorId.Equals(removableMedia.MonitorId))
                 {
-                    temp = removableMedia.StandardMonitorSettings.MonitoredPath;
+                    temp = string.IsNullOrEmpty(removableMedia.StandardMonitorSettings.UnpackPath) ? removableMedia.StandardMonitorSettings.MonitoredPath : removableMedia.StandardMonitorSettings.UnpackPath;
                     break;
                 }
             }
