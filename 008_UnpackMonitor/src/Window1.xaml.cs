@@ -1019,13 +1019,13 @@ namespace UnpackMonitor
 
         private void item_statusChanged(Decompresser.CompressedFileInfo compressedFileInfo)
         {
-
+            var status = compressedFileInfo.UnpackStatus;
             var d = new UseMainThread(delegate
                                           {
                                               try
                                               {
                                                   CompressedFilesMonitor monitor = null;
-                                                  if(compressedFileInfo.UnpackStatus == CompressedFileInfo.Status.Done || compressedFileInfo.UnpackStatus == CompressedFileInfo.Status.Broken) { 
+                                                  if(status == CompressedFileInfo.Status.Done || status == CompressedFileInfo.Status.Broken) { 
                                                       foreach (CompressedFilesMonitor loadedmonitor in _monitorCollection)
                                                       {
                                                           if (loadedmonitor.MonitorId.Equals(compressedFileInfo.MonitorId))
@@ -1051,7 +1051,7 @@ namespace UnpackMonitor
                                                                                     compressedFileInfo.UnpackDirectoryPath,
                                                                                 UnpackedTimeStamp = DateTime.Now.ToString(),
                                                                                 Status =
-                                                                                    compressedFileInfo.UnpackStatus ==
+                                                                                    status ==
                                                                                     CompressedFileInfo.Status.Done
                                                                                         ? "Done"
                                                                                         : "Broken",
@@ -1060,7 +1060,7 @@ namespace UnpackMonitor
                                                       _history.HistoryList = _historyItems;
                                                       _history.SaveChanges();
 
-                                                      if (compressedFileInfo.UnpackStatus == CompressedFileInfo.Status.Done)
+                                                      if (status == CompressedFileInfo.Status.Done)
                                                       {
                                                           int fileId = -1;
                                                           for (int j = 0; j < RarfilesView.Items.Count; j++)
@@ -1090,6 +1090,11 @@ namespace UnpackMonitor
                                                           {
                                                               ErrorLogger.noteError("Launch Program: " + e.Message, ErrorLogger.LogType.Error, _config.StandardSettings.StandardMonitorSettings.StoreInformationInDb);
                                                           }
+
+                                                          if (_fileCollection.Count == 0)
+                                                          {
+                                                              completeJob();
+                                                          }
                                                       }
                                                   } else
                                                   {
@@ -1105,7 +1110,7 @@ namespace UnpackMonitor
                                                           }
                                                           else
                                                           {
-                                                              webFile.Status = compressedFileInfo.UnpackStatus.ToString();
+                                                              webFile.Status = status.ToString();
                                                           }
                                                       }
                                                   }
