@@ -8,7 +8,7 @@ namespace APIHandler
 {
     public class ApiHandler
     {
-        private const string Domain = "http://unpackmonitor.example/UnpackMonitor/api/v2/index.php?output=xml&";
+        private const string Domain = "https://unpackmonitor.example/UnpackMonitor/api/v2/index.php?output=xml&";
       
 
         public static WebClient Client = new WebClient();

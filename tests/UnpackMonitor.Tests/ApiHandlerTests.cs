@@ -20,7 +20,7 @@ namespace UnpackMonitor.Tests
         }
 
         [Fact]
-        public void ApiAnswersAreReadAndAnUnreachableServerGivesEmptyResults()
+        public void ApiAnswersAreReadOverTlsAndAnUnreachableServerGivesEmptyResults()
         {
             using (var server = new LocalHttpServer(Answer))
             using (new ApiProxy(server.Url))
@@ -33,6 +33,10 @@ namespace UnpackMonitor.Tests
                 Assert.Null(plugin.Description);
                 Assert.Equal("Add a folder", ApiHandler.GetHelpTopics()["Start"]);
                 Assert.Equal(new[] { "secret", "other" }, ApiHandler.GetPasswords("my file.rar"));
+
+                ApiHandler.SavePassword("found", "my file.rar");
+                Assert.Contains(server.Requests, request => request.Contains("method=stats.savepassword&password=found&filename=my%20file.rar"));
+                Assert.All(server.Requests, request => Assert.StartsWith("https://", request));
             }
 
             using (new ApiProxy("http://127.0.0.1:" + TestSupport.FreePort()))

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using APIHandler;
@@ -98,29 +100,35 @@ namespace UnpackMonitor.Tests
     }
 
     /// <summary>
-    /// Sends ApiHandler's requests through the proxy at url until disposed.
+    /// Sends ApiHandler's requests through the proxy at url until disposed, trusting the local server's certificate.
     /// </summary>
     internal sealed class ApiProxy : IDisposable
     {
         private readonly IWebProxy _previous = ApiHandler.Client.Proxy;
+        private readonly RemoteCertificateValidationCallback _previousValidation = ServicePointManager.ServerCertificateValidationCallback;
 
         public ApiProxy(string url)
         {
             ApiHandler.Client.Proxy = new WebProxy(url);
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                certificate.GetCertHashString() == LocalHttpServer.Certificate.Thumbprint;
         }
 
         public void Dispose()
         {
             ApiHandler.Client.Proxy = _previous;
+            ServicePointManager.ServerCertificateValidationCallback = _previousValidation;
         }
     }
 
     /// <summary>
     /// A small HTTP server on 127.0.0.1: answers each request with the body that respond gives for its
-    /// request target (404 when it gives null); it also takes proxy requests, whose target is a whole URL.
+    /// request target (404 when it gives null); it also takes proxy requests, whose target is a whole URL,
+    /// and tunnels (CONNECT) that it answers over TLS, recording their target as https://host:port/path.
     /// </summary>
     internal sealed class LocalHttpServer : IDisposable
     {
+        public static readonly X509Certificate2 Certificate = LoadCertificate();
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly Func<string, byte[]> _respond;
         public readonly List<string> Requests = new List<string>();
@@ -150,11 +158,17 @@ namespace UnpackMonitor.Tests
                 {
                     using (var client = _listener.AcceptTcpClient())
                     {
-                        var stream = client.GetStream();
-                        var reader = new StreamReader(stream, Encoding.ASCII);
-                        var target = reader.ReadLine().Split(' ')[1];
-                        while (!string.IsNullOrEmpty(reader.ReadLine()))
+                        Stream stream = client.GetStream();
+                        var requestLine = ReadRequestLine(stream);
+                        var target = requestLine[1];
+                        if (requestLine[0] == "CONNECT")
                         {
+                            var established = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n");
+                            stream.Write(established, 0, established.Length);
+                            var tls = new SslStream(stream);
+                            tls.AuthenticateAsServer(Certificate);
+                            stream = tls;
+                            target = "https://" + target + ReadRequestLine(stream)[1];
                         }
 
                         lock (Requests)
@@ -171,6 +185,27 @@ namespace UnpackMonitor.Tests
             catch (Exception)
             {
                 // The listener was stopped.
+            }
+        }
+
+        private static string[] ReadRequestLine(Stream stream)
+        {
+            var reader = new StreamReader(stream, Encoding.ASCII);
+            var requestLine = reader.ReadLine().Split(' ');
+            while (!string.IsNullOrEmpty(reader.ReadLine()))
+            {
+            }
+
+            return requestLine;
+        }
+
+        private static X509Certificate2 LoadCertificate()
+        {
+            using (var resource = typeof(LocalHttpServer).Assembly.GetManifestResourceStream("localhost.pfx"))
+            using (var bytes = new MemoryStream())
+            {
+                resource.CopyTo(bytes);
+                return new X509Certificate2(bytes.ToArray(), "");
             }
         }
 
