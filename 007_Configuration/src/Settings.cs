@@ -119,12 +119,13 @@ namespace Configuration
 				if (double.TryParse(Version, out ourVersion))
 				{
 					// An older saved file is kept, but its version is raised to the current one.
-					// StandardSettings is only filled in when the versions match or the saved one
-					// is newer.
+					// A saved file without StandardSettings gets the defaults.
 					if (tempVersion < ourVersion)
 					{
 						_settings = temp;
 						_settings.Version = Version;
+						if (_settings.StandardSettings == null)
+							_settings.StandardSettings = new StandardSettings();
 					}
 					else
 					{
@@ -137,12 +138,14 @@ namespace Configuration
 			else
 			{
 				// Files saved before the version field existed load with null and get the current
-				// version.
+				// version, and the default StandardSettings when they have none.
 				if(temp.Version == null)
 				{
 					// Set new version.
 					_settings = temp;
 					_settings.Version = Version;
+					if (_settings.StandardSettings == null)
+						_settings.StandardSettings = new StandardSettings();
 				}
 				else
 				{

@@ -39,9 +39,20 @@ namespace UnpackMonitor.Tests
         }
 
         [Fact]
-        public void AnUnreadableSettingsFileGivesFreshDefaults()
+        public void AnUnreadableOrOlderSettingsFileGetsFreshStandardSettings()
         {
             var settings = Settings.Singleton();
+            var current = settings.Version;
+            settings.Version = "2,0";
+            settings.StandardSettings = null;
+            settings.SaveChanges();
+            settings.Version = current;
+
+            settings.LoadSettings();
+            Assert.Equal(current, Settings.Singleton().Version);
+            Assert.NotNull(Settings.Singleton().StandardSettings);
+
+            settings = Settings.Singleton();
             settings.Monitors.Add(new CompressedFilesMonitor(new StandardMonitorSettings()));
             File.WriteAllText(DataFile("Settings.ldp"), "not a saved settings object");
 
