@@ -72,7 +72,7 @@ namespace RemoteService
 
                             ".underline{" +
                             "    text-decoration:underline;" +
-                            "  }</style></head>'";
+                            "  }</style></head>" + HTMLBODYSTARTTAG;
                         response += "<br />All commands are listed below, all are case insensitive.<br />";
                         response += "<br />Everything in {} are parameters<br />";
                         response += "<table border='0' cellspacing='5'>";
@@ -86,10 +86,10 @@ namespace RemoteService
                         response += "<tr><td valign='top'><a href='/Scan/All'>/Scan/All</a></td><td valign='top'>Start a scan on every monitor</td></tr>";
                         response += "<tr><td valign='top'><a href='/Scan/Monitor/{id}'>/Scan/Monitor/{id}</a></td><td valign='top'>Starts a scan on monitor with specified id</td></tr>";
                         response += "</table>";
-                        return HTMLBODYSTARTTAG + response + "</body></html>";
+                        return response + "</body></html>";
 
                     case "monitor":
-                        switch (url[2].ToLower())
+                        switch (url.Length > 2 ? url[2].ToLower() : "")
                         {
                             case "pauseall":
                                 eventHandler.PauseAllMonitors();
@@ -100,7 +100,7 @@ namespace RemoteService
                                 response = "All paused monitors has been started";
                                 break;
                             case "start":
-                                string startId = url[3];
+                                string startId = url.Length > 3 ? url[3] : "";
                                 int intToStart = -1;
                                 if (int.TryParse(startId, out intToStart))
                                 {
@@ -113,7 +113,7 @@ namespace RemoteService
                                 }
                                 break;
                             case "pause":
-                                string stopId = url[3];
+                                string stopId = url.Length > 3 ? url[3] : "";
                                 int intToStop = -1;
                                 if(int.TryParse(stopId, out intToStop))
                                 {
@@ -158,7 +158,7 @@ namespace RemoteService
                         }
                         break;
                     case "get":
-                        switch (url[2].ToLower())
+                        switch (url.Length > 2 ? url[2].ToLower() : "")
                         {
                             case "monitors":
                                 return response = MonitorsXML(eventHandler.ConfigurationFile.Monitors);
@@ -168,13 +168,13 @@ namespace RemoteService
                         }
                         break;
                     case "scan":
-                        switch (url[2].ToLower())
+                        switch (url.Length > 2 ? url[2].ToLower() : "")
                         {
                             case "all":
                                 eventHandler.ConfigurationFile.Monitors.ForEach(monitor => monitor.ScanNow());
                                 return response = MonitorsXML(eventHandler.ConfigurationFile.Monitors);
                             case "monitor":
-                                var scanned = eventHandler.ConfigurationFile.Monitors.Where(monitor => monitor.MonitorId == url[3]).ToList();
+                                var scanned = eventHandler.ConfigurationFile.Monitors.Where(monitor => url.Length > 3 && monitor.MonitorId == url[3]).ToList();
                                 scanned.ForEach(monitor => monitor.ScanNow());
                                 return response = MonitorsXML(scanned);
                             default:

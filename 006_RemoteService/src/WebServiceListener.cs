@@ -19,6 +19,8 @@ namespace RemoteService
 
         public WebServiceListener(int port, String serverIp)
         {
+            ServerIp = serverIp;
+            Port = port;
             _tcpListener = new TcpListener(IPAddress.Parse(serverIp), port);
         }
 
@@ -32,6 +34,8 @@ namespace RemoteService
 
         public void StartTcp()
         {
+            if (_tcpListener == null)
+                _tcpListener = new TcpListener(IPAddress.Parse(ServerIp), Port);
             _tcpListener.Start();
             _tcpSocket = _tcpListener.AcceptSocket();
         }

@@ -1,4 +1,5 @@
 using System.Threading;
+using System.Threading.Tasks;
 using Configuration;
 using FileHolder;
 using Monitor;
@@ -52,6 +53,21 @@ namespace UnpackMonitor.Tests
             Assert.Contains("Unable to parse id", Get("/Monitor/Pause/first"));
             Assert.Contains("/Monitor/PauseAll", Get("/help"));
             service.Stop();
+        }
+
+        [Fact]
+        public async Task AListenerGivenItsAddressByPropertiesAcceptsAConnection()
+        {
+            var listener = new WebServiceListener { ServerIp = "127.0.0.1", Port = TestSupport.FreePort() };
+            var started = Task.Run(() => listener.StartTcp());
+
+            using (TestSupport.Connect(listener.Port))
+            {
+                await started;
+                Assert.True(listener.getTcpSocket().Connected);
+            }
+
+            listener.getTcpListener().Stop();
         }
     }
 }

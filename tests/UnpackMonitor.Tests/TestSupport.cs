@@ -72,9 +72,9 @@ namespace UnpackMonitor.Tests
         }
 
         /// <summary>
-        /// Sends one raw request to a local port, once it listens, and returns the whole answer.
+        /// Connects to a local port once it listens.
         /// </summary>
-        public static string Exchange(int port, string request)
+        public static TcpClient Connect(int port)
         {
             var client = new TcpClient();
             for (var attempt = 0; !client.Connected; attempt++)
@@ -89,7 +89,15 @@ namespace UnpackMonitor.Tests
                 }
             }
 
-            using (client)
+            return client;
+        }
+
+        /// <summary>
+        /// Sends one raw request to a local port, once it listens, and returns the whole answer.
+        /// </summary>
+        public static string Exchange(int port, string request)
+        {
+            using (var client = Connect(port))
             {
                 var stream = client.GetStream();
                 var bytes = Encoding.ASCII.GetBytes(request);
