@@ -88,9 +88,7 @@ namespace FileHolder
             set
             {
                 _rarFileId = value;
-                // The event name "RarFileID" differs in case from the property RarFileId, so a
-                // binding that matches names exactly on "RarFileId" will not see this change.
-                OnPropertyChanged("RarFileID");
+                OnPropertyChanged("RarFileId");
             }
         }
         
@@ -101,9 +99,7 @@ namespace FileHolder
             set
             {
                 _monitorId = value;
-                // "MonitorID" differs in case from the property MonitorId, so listeners that
-                // compare the name exactly will not match this property.
-                OnPropertyChanged("MonitorID");
+                OnPropertyChanged("MonitorId");
             }
         }
         

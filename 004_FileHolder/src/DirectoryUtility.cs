@@ -65,8 +65,8 @@ namespace FileHolder
         // This method deletes a given folder and returns the files in it that could not be deleted
         public static List<string> DeleteFolder(string root)
         {
-            // The result lists only files of this folder that failed; failures in subfolders are
-            // caught and dropped, and the folder itself staying behind is not reported.
+            // The result lists the files of this folder and its subfolders that failed; the folder
+            // itself staying behind is not reported.
             var failedFiles = new List<String>();
 
             // Verify that the directory exists.
@@ -83,7 +83,7 @@ namespace FileHolder
             {
                 try
                 {
-                    DirectoryUtility.DeleteFolder(dir.FullName);
+                    failedFiles.AddRange(DirectoryUtility.DeleteFolder(dir.FullName));
                 }
                 catch (Exception)
                 {
@@ -121,10 +121,11 @@ namespace FileHolder
 
         public static void EnsurePath(string filePath)
         {
-            // GetDirectoryName returns null for a root path, and Directory.Exists then returns
-            // false, so CreateDirectory receives null.
+            // GetDirectoryName returns null for a root path and an empty string for a bare file
+            // name; both stand for a folder that already exists.
             var dir = Path.GetDirectoryName(filePath);
-            DirectoryUtility.EnsureDirectoryExist(dir);
+            if (!string.IsNullOrEmpty(dir))
+                DirectoryUtility.EnsureDirectoryExist(dir);
         }
     }
 }

@@ -159,9 +159,7 @@ namespace FileHolder
             set
             {
                 _monitorId = value;
-                // "MonitorID" differs in case from the property MonitorId, so exact name matches
-                // on "MonitorId" will miss this change.
-                OnPropertyChanged("MonitorID");
+                OnPropertyChanged("MonitorId");
             }
         }
 

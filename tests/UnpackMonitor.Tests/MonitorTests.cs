@@ -146,6 +146,42 @@ namespace UnpackMonitor.Tests
         }
 
         [Fact]
+        public void DeleteFolderListsTheFilesItCouldNotDeleteInItsSubFolders()
+        {
+            var root = TestSupport.NewFolder("root");
+            var kept = Path.Combine(Directory.CreateDirectory(Path.Combine(root, "sub")).FullName, "kept.txt");
+            File.WriteAllText(kept, "locked");
+            // An immutable file stands in for a locked one, since the tests may run as root; where
+            // chattr can't mark it, nothing fails to delete and there is nothing to check.
+            if (!Chattr("+i", kept))
+                return;
+            try
+            {
+                Assert.Equal(new[] { kept }, DirectoryUtility.DeleteFolder(root));
+            }
+            finally
+            {
+                Chattr("-i", kept);
+            }
+        }
+
+        private static bool Chattr(string change, string file)
+        {
+            try
+            {
+                using (var chattr = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("chattr", change + " \"" + file + "\"") { UseShellExecute = false, RedirectStandardError = true }))
+                {
+                    chattr.WaitForExit();
+                    return chattr.ExitCode == 0;
+                }
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                return false;
+            }
+        }
+
+        [Fact]
         public void ADamagedArchiveEndsBrokenAndAnUnapprovedTypeIsLeftAlone()
         {
             File.WriteAllText(Input("damaged.zip"), "this is no zip");
