@@ -155,6 +155,7 @@ namespace UnpackMonitor
 
                 SysTrayApp_PauseAllDirectories();
                 SysTrayApp_ResumeAllPausedDirectories();
+                e.Handled = true;
         }
 
         private void Window1_Closing(object sender, CancelEventArgs e)
@@ -180,7 +181,9 @@ namespace UnpackMonitor
                 if (Directory.Exists(loadedmonitor.Root) && Directory.Exists(loadedmonitor.StandardMonitorSettings.MonitoredPath))
                 {
                     loadedmonitor.Loaded = true;
+                    loadedmonitor.ScanDone -= Window1_ScanDone;
                     loadedmonitor.ScanDone += Window1_ScanDone;
+                    loadedmonitor.FoundNewFile -= monitor_FoundNewFile;
                     loadedmonitor.FoundNewFile += monitor_FoundNewFile;
                     loadedmonitor.Start();
                     if (!_monitorCollection.Contains(loadedmonitor))
@@ -292,6 +295,7 @@ namespace UnpackMonitor
                     {
                         if (loadedmonitor.IsRunning == false)
                         {
+                            loadedmonitor.ScanDone -= Window1_ScanDone;
                             loadedmonitor.ScanDone += Window1_ScanDone;
                             loadedmonitor.Start();
                             foreach (var folderViewItem in _folderCollection)
@@ -569,7 +573,7 @@ namespace UnpackMonitor
                             "http://vendorhost.example/UnpackMonitor/api/index.php?method=forum.InsertNewBugTopic&topictitle={0}&topicposter={1}&topictime={2}&topicfirstpostid={3}&topicfirstpostername={4}&forumid={5}&output=xml",
                             WebUtility.UrlEncode(issueTitle), reporter, DateTime.Now.Ticks, lastestPostId, WebUtility.UrlEncode(user), forumId));
                 }
-                return "http://vendor.example/unpackMonitor/forum/viewtopic.php?f=5&t=" + toInt;
+                return "http://vendor.example/unpackMonitor/forum/viewtopic.php?f=" + forumId + "&t=" + (toInt + 1);
             } catch (Exception e)
             {
                 ErrorLogger.noteError(e.Message, ErrorLogger.LogType.Error, false);
@@ -729,6 +733,7 @@ namespace UnpackMonitor
         {
             foreach (var removableMedia in _monitorCollection)
             {
+                removableMedia.ScanDone -= Window1_ScanDone;
                 removableMedia.ScanDone += Window1_ScanDone;
                 removableMedia.Start();
                 foreach (var folderViewItem in _folderCollection)
@@ -760,7 +765,7 @@ namespace UnpackMonitor
         {
             if (FolderView.SelectedIndex != -1)
             {
-                var removableMedia = _monitorCollection[FolderView.SelectedIndex];
+                var removableMedia = _monitorCollection.First(m => m.MonitorId.Equals(_folderCollection[FolderView.SelectedIndex].MonitorId));
                 removableMedia.Stop();
                 var delList = new List<int>();
                 int i = 0;
@@ -778,7 +783,7 @@ namespace UnpackMonitor
                     _fileCollection.RemoveAt(delList[j] - j);
                 }
 
-                _monitorCollection.RemoveAt(FolderView.SelectedIndex);
+                _monitorCollection.Remove(removableMedia);
                 RarfilesView.Items.Refresh();
                 _folderCollection.RemoveAt(FolderView.SelectedIndex);
 

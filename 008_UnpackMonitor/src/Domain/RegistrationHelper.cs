@@ -40,7 +40,7 @@ namespace UnpackMonitor.Domain {
 				}
 
 			} catch(Exception fEx) {
-				if(settings.StandardSettings.StandardMonitorSettings.UseDeveloperLog) {
+				if(settings.StandardSettings != null && settings.StandardSettings.StandardMonitorSettings.UseDeveloperLog) {
 					ErrorLogger.noteError("Error occured then trying to register user, error: " + fEx.Message, ErrorLogger.LogType.DEVMSG, settings.StandardSettings.StandardMonitorSettings.StoreInformationInDb);
 				}
 			}

@@ -74,6 +74,8 @@ namespace UnpackMonitor.Domain {
 
 			} catch(Exception) {
 				// surpressed
+			} finally {
+				webClient.Dispose();
 			}
 		}
 
@@ -94,6 +96,7 @@ namespace UnpackMonitor.Domain {
 		}
 
 		void WbDownloadFileCompleted(object sender, AsyncCompletedEventArgs e) {
+			((WebClient)sender).Dispose();
 			if(e.Error != null) {
 				// something went wrong while downloading the file
 				return;

@@ -54,7 +54,7 @@ namespace UnpackMonitor.Windows
             DevelopLog.IsChecked = StandardSettings.StandardMonitorSettings.UseDeveloperLog;
             UserLog.IsChecked = !StandardSettings.StandardMonitorSettings.UseDeveloperLog;
             UnpackSubfolders.IsChecked = StandardSettings.StandardMonitorSettings.UnpackSubFolders;
-            SizeLimitEnabled.IsChecked = StandardSettings.SizeLimit;
+            SizeLimitEnabled.IsChecked = StandardSettings.StandardMonitorSettings.SizeLimit;
             MoveVideoFilesToUnpackDir.IsChecked = StandardSettings.StandardMonitorSettings.MoveVideoFiles;
 
             foreach (string type in StandardSettings.MediaTypes)
@@ -204,13 +204,23 @@ namespace UnpackMonitor.Windows
         /// <param name="state">A bool value that marks if this application should startup with windows = true or false.</param>
         private void RegisterStartUp(bool state)
         {
-            // Opening HKLM Run for writing needs administrator rights. The old Run value is always
-            // removed, because startup now goes through the Startup folder shortcut.
-            RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-            string[] names = key.GetValueNames();
-            if (names.Any(app => app == "Unpack Monitor"))
+            // Opening HKLM Run for writing needs administrator rights; without them the old Run
+            // value stays and the error is logged. The old Run value is removed, because startup
+            // now goes through the Startup folder shortcut.
+            try
             {
-                key.DeleteValue("Unpack Monitor", false);
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
+                {
+                    string[] names = key.GetValueNames();
+                    if (names.Any(app => app == "Unpack Monitor"))
+                    {
+                        key.DeleteValue("Unpack Monitor", false);
+                    }
+                }
+            }
+            catch (Exception exp)
+            {
+                ErrorLogger.noteError("SettingsWindow.RegisterStartUp: " + exp.Message, ErrorLogger.LogType.FILE, StandardSettings.StandardMonitorSettings.StoreInformationInDb);
             }
 
             string startup_directory = Environment.GetFolderPath(Environment.SpecialFolder.Startup);
