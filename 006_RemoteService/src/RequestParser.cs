@@ -41,6 +41,9 @@ namespace RemoteService
             String path = startLine[1];
             String httpVersion = startLine[2];
             String[] url = path.Split('/');
+            // A command's sub path and id, empty where the request has none.
+            String subCommand = url.Length > 2 ? url[2].ToLower() : "";
+            String id = url.Length > 3 ? url[3] : "";
             String response = "";
 
             #region REST Commands
@@ -89,7 +92,7 @@ namespace RemoteService
                         return response + "</body></html>";
 
                     case "monitor":
-                        switch (url.Length > 2 ? url[2].ToLower() : "")
+                        switch (subCommand)
                         {
                             case "pauseall":
                                 eventHandler.PauseAllMonitors();
@@ -100,7 +103,7 @@ namespace RemoteService
                                 response = "All paused monitors has been started";
                                 break;
                             case "start":
-                                string startId = url.Length > 3 ? url[3] : "";
+                                string startId = id;
                                 int intToStart = -1;
                                 if (int.TryParse(startId, out intToStart))
                                 {
@@ -113,7 +116,7 @@ namespace RemoteService
                                 }
                                 break;
                             case "pause":
-                                string stopId = url.Length > 3 ? url[3] : "";
+                                string stopId = id;
                                 int intToStop = -1;
                                 if(int.TryParse(stopId, out intToStop))
                                 {
@@ -158,7 +161,7 @@ namespace RemoteService
                         }
                         break;
                     case "get":
-                        switch (url.Length > 2 ? url[2].ToLower() : "")
+                        switch (subCommand)
                         {
                             case "monitors":
                                 return response = MonitorsXML(eventHandler.ConfigurationFile.Monitors);
@@ -168,13 +171,13 @@ namespace RemoteService
                         }
                         break;
                     case "scan":
-                        switch (url.Length > 2 ? url[2].ToLower() : "")
+                        switch (subCommand)
                         {
                             case "all":
                                 eventHandler.ConfigurationFile.Monitors.ForEach(monitor => monitor.ScanNow());
                                 return response = MonitorsXML(eventHandler.ConfigurationFile.Monitors);
                             case "monitor":
-                                var scanned = eventHandler.ConfigurationFile.Monitors.Where(monitor => url.Length > 3 && monitor.MonitorId == url[3]).ToList();
+                                var scanned = eventHandler.ConfigurationFile.Monitors.Where(monitor => monitor.MonitorId == id).ToList();
                                 scanned.ForEach(monitor => monitor.ScanNow());
                                 return response = MonitorsXML(scanned);
                             default:
