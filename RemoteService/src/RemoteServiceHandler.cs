@@ -78,27 +78,27 @@ namespace RemoteService
         }
 
         /// <summary>
-        /// Parser the asks HTTP request from the browser, into usable objects
+        /// Parses the HTTP request from the browser into usable objects
         /// </summary>
         private void ParserData()
         {
             //read the request
-            byte[] responseByte = new byte[1024];
+            byte[] requestBytes = new byte[1024];
 
-            int i = listener.getTcpSocket().Receive(responseByte, responseByte.Length, SocketFlags.None);
+            int i = listener.getTcpSocket().Receive(requestBytes, requestBytes.Length, SocketFlags.None);
             if(i == 0)
                 return;
 
-            string response = Encoding.ASCII.GetString(responseByte);
+            string request = Encoding.ASCII.GetString(requestBytes);
 
-            if (response.ToLower().Contains("/favicon"))
+            if (request.ToLower().Contains("/favicon"))
             {
                 return;
             }
             //tell the parser to parse the request
-            if (!string.IsNullOrEmpty(response))
+            if (!string.IsNullOrEmpty(request))
             {
-                string responseString = requestParser.ParseRequest(response);
+                string responseString = requestParser.ParseRequest(request);
 
                 //send a response
                 SendResponse(responseString);

@@ -28,7 +28,7 @@ namespace RemoteService
         }
 
         /// <summary>
-        /// Parser the requst from the browser
+        /// Parses the request from the browser
         /// </summary>
         /// <param name="request">The request from the browser</param>
         /// <returns>The response html</returns>
@@ -89,7 +89,7 @@ namespace RemoteService
                         response += "<tr><td valign='top'><a href='/Scan/All'>/Scan/All</a></td><td valign='top'>Start a scan on every monitor</td></tr>";
                         response += "<tr><td valign='top'><a href='/Scan/Monitor/{id}'>/Scan/Monitor/{id}</a></td><td valign='top'>Starts a scan on monitor with specified id</td></tr>";
                         response += "</table>";
-                        return response + "</body></html>";
+                        return response + HTMLBODYENDTAG + HTMLENDTAG;
 
                     case "monitor":
                         switch (subCommand)
@@ -103,12 +103,11 @@ namespace RemoteService
                                 response = "All paused monitors has been started";
                                 break;
                             case "start":
-                                string startId = id;
                                 int intToStart = -1;
-                                if (int.TryParse(startId, out intToStart))
+                                if (int.TryParse(id, out intToStart))
                                 {
                                     eventHandler.StartMonitor(intToStart);
-                                    response = "Monitor with id: " + startId + " was been started";
+                                    response = "Monitor with id: " + id + " was been started";
                                 }
                                 else
                                 {
@@ -116,12 +115,11 @@ namespace RemoteService
                                 }
                                 break;
                             case "pause":
-                                string stopId = id;
                                 int intToStop = -1;
-                                if(int.TryParse(stopId, out intToStop))
+                                if(int.TryParse(id, out intToStop))
                                 {
                                     eventHandler.StopMonitor(intToStop);
-                                    response = "Monitor with id: " + stopId + " was been paused";
+                                    response = "Monitor with id: " + id + " was been paused";
                                 }
                                 else
                                 {
@@ -138,13 +136,13 @@ namespace RemoteService
                                         concatStr += url[i] + "\\";
                                     }
 
-                                    string[] replacedStr = concatStr.Split(',');
+                                    string[] parameters = concatStr.Split(',');
 
-                                    string newMonitorified = replacedStr[0];
-                                    string newDestinationPath = replacedStr[1];
-                                    string newScantime = replacedStr[2].Replace("\\", "");
+                                    string newMonitorPath = parameters[0];
+                                    string newDestinationPath = parameters[1];
+                                    string newScantime = parameters[2].Replace("\\", "");
 
-                                    eventHandler.CreateNewMonitor(new String[] { newMonitorified, newDestinationPath, newScantime });
+                                    eventHandler.CreateNewMonitor(new String[] { newMonitorPath, newDestinationPath, newScantime });
 
                                     response = "A new monitor has been added to the list.";
                                 }
@@ -164,7 +162,7 @@ namespace RemoteService
                         switch (subCommand)
                         {
                             case "monitors":
-                                return response = MonitorsXML(eventHandler.ConfigurationFile.Monitors);
+                                return MonitorsXML(eventHandler.ConfigurationFile.Monitors);
                             default:
                                 response = "Unknown request, please check your URL, or use /help";
                                 break;
@@ -175,11 +173,11 @@ namespace RemoteService
                         {
                             case "all":
                                 eventHandler.ConfigurationFile.Monitors.ForEach(monitor => monitor.ScanNow());
-                                return response = MonitorsXML(eventHandler.ConfigurationFile.Monitors);
+                                return MonitorsXML(eventHandler.ConfigurationFile.Monitors);
                             case "monitor":
                                 var scanned = eventHandler.ConfigurationFile.Monitors.Where(monitor => monitor.MonitorId == id).ToList();
                                 scanned.ForEach(monitor => monitor.ScanNow());
-                                return response = MonitorsXML(scanned);
+                                return MonitorsXML(scanned);
                             default:
                                 response = "Unknown request, please check your URL, or use /help";
                                 break;
@@ -192,7 +190,7 @@ namespace RemoteService
             }
 
             #endregion
-            return "<html><head><title>Unpack Monitor Remote Control Service</title></head><body>" + response + "</body></html>";
+            return HTMLSTARTTAG + HTMLHEADTAG + HTMLBODYSTARTTAG + response + HTMLBODYENDTAG + HTMLENDTAG;
                          
         }
 
