@@ -73,16 +73,15 @@ namespace Configuration
 			var serializer = new Serializer.Serializer();
 			// A null result from the serializer falls back to an empty History, so the loaded
 			// instance replaces the singleton and the object that ran Configuration is dropped.
-			History temp = ((History)serializer.DeSerializeObject(_savePath + "\\" + SettingFilename, new History())) ?? new History();
-			_history = temp;
+			_history = (History)serializer.DeSerializeObject(_savePath + "\\" + SettingFilename, new History()) ?? new History();
 		}
 
         public void SaveChanges()
         {
 			try
 			{
-				var tempSettings = new Serializer.Serializer();
-				tempSettings.SerializeObjectOnNewSingleObject(_savePath + "\\" + SettingFilename, this);
+				var serializer = new Serializer.Serializer();
+				serializer.SerializeObjectOnNewSingleObject(_savePath + "\\" + SettingFilename, this);
 			}
             catch (Exception e)
             {

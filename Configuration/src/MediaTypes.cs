@@ -71,18 +71,17 @@ namespace Configuration
 			var serializer = new Serializer.Serializer();
 			// The loaded object replaces the static instance; anyone holding the instance returned
 			// before loading keeps a separate copy.
-			MediaTypes temp = ((MediaTypes)serializer.DeSerializeObject(_savePath + "\\" + SettingFilename, new MediaTypes())) ?? new MediaTypes();
-			_mediaTypes = temp;
+			_mediaTypes = (MediaTypes)serializer.DeSerializeObject(_savePath + "\\" + SettingFilename, new MediaTypes()) ?? new MediaTypes();
 		}
 
         public void SaveChanges()
         {
 			try
 			{
-				var tempSettings = new Serializer.Serializer();
+				var serializer = new Serializer.Serializer();
 				// Saves the static instance rather than this, so calling it on an old reference
 				// still writes the current singleton.
-				tempSettings.SerializeObjectOnNewSingleObject(_savePath + "\\" + SettingFilename, _mediaTypes);
+				serializer.SerializeObjectOnNewSingleObject(_savePath + "\\" + SettingFilename, _mediaTypes);
 			}
             catch (Exception e)
             {

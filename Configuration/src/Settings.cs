@@ -170,10 +170,10 @@ namespace Configuration
         {
 			try
 			{
-				var tempSettings = new Serializer.Serializer();
+				var serializer = new Serializer.Serializer();
 				// Saves the static instance, so it writes the loaded settings even when called on
 				// an earlier reference.
-				tempSettings.SerializeObjectOnNewSingleObject(SavePath + "\\" + SettingFilename, _settings);
+				serializer.SerializeObjectOnNewSingleObject(SavePath + "\\" + SettingFilename, _settings);
 			}
             catch (Exception e)
             {
