@@ -74,16 +74,8 @@ namespace UnpackMonitor.Windows
         /// </summary>
         void Settings_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Both branches make the same call. The flag itself decides whether the shortcut is
-            // created or removed.
-            if (StandardSettings.WindowsStartupState == true)
-            {
-                this.RegisterStartUp(StandardSettings.WindowsStartupState);
-            }
-            else
-            {
-                this.RegisterStartUp(StandardSettings.WindowsStartupState);
-            }
+            // The flag decides whether the shortcut is created or removed.
+            this.RegisterStartUp(StandardSettings.WindowsStartupState);
 
             if (this.ShellExtension != null)
             {
@@ -145,14 +137,10 @@ namespace UnpackMonitor.Windows
                     StandardSettings.MediaTypes.Add(type.ToString());
                 }
 
-                // TryParse sets the out value to 0 on failure, so 9000 is assigned again. For
-                // example, "abc" gives 9000 and "8080" gives 8080. The range is not checked.
-                int portToUse = 9000;
-                if(Int32.TryParse(UseWebservicePort.Text, out portToUse) == true)
-                {
-                    portToUse = portToUse;
-                }
-                else
+                // A port that can't be read gives 9000. For example, "abc" gives 9000 and "8080"
+                // gives 8080. The range is not checked.
+                int portToUse;
+                if(!Int32.TryParse(UseWebservicePort.Text, out portToUse))
                 {
                     portToUse = 9000;
                 }
