@@ -170,7 +170,7 @@ namespace UnpackMonitor
 
             if (File.Exists(_config.SavePath + "\\update.exe") && RunUpdate)
             {
-                System.Diagnostics.Process.Start(string.Format(_config.SavePath + "\\update.exe"), UpdateLocation);
+                System.Diagnostics.Process.Start(_config.SavePath + "\\update.exe", UpdateLocation);
             }
         }
         
@@ -244,11 +244,10 @@ namespace UnpackMonitor
             var d = new UseMainThread(() =>
             {
                 var data = (string[]) e;
-                int scanTime = 10;
-                int exitsTime = 0;
-                if (Int32.TryParse(data[2], out exitsTime))
+                int scanTime;
+                if (!Int32.TryParse(data[2], out scanTime))
                 {
-                    scanTime = exitsTime;
+                    scanTime = 10;
                 }
                 AddDirectoryFromArg(data[0], data[1], scanTime);
             });
@@ -508,7 +507,7 @@ namespace UnpackMonitor
                 string emailTitleText = feature ? "Feature" : "Bug";
 
                 var mail = new MailWrapper.MailWrapper("application@vendor.example", "application+vendor.example",
-                                                       "<mail-password>", "mail.vendor.example", 26);
+                                                       "<mail-password>", "mail.vendor.example", ConstantStrings.SMTPPort);
 
                 string threadLink = CreateNewThread(window.Subject, window.MailMessage, window.ContactName,
                                 forumId.ToString(), reporter.ToString());
@@ -731,14 +730,14 @@ namespace UnpackMonitor
 
         private void StartUnpack_Click(object sender, RoutedEventArgs e)
         {
-            foreach (var removableMedia in _monitorCollection)
+            foreach (var monitor in _monitorCollection)
             {
-                removableMedia.ScanDone -= Window1_ScanDone;
-                removableMedia.ScanDone += Window1_ScanDone;
-                removableMedia.Start();
+                monitor.ScanDone -= Window1_ScanDone;
+                monitor.ScanDone += Window1_ScanDone;
+                monitor.Start();
                 foreach (var folderViewItem in _folderCollection)
                 {
-                    if (folderViewItem.MonitorId.Equals(removableMedia.MonitorId))
+                    if (folderViewItem.MonitorId.Equals(monitor.MonitorId))
                     {
                         folderViewItem.MonitorStatus = "Running";
                     }
@@ -748,12 +747,12 @@ namespace UnpackMonitor
 
         private void StopUnpack_Click(object sender, RoutedEventArgs e)
         {
-            foreach (var removableMedia in _monitorCollection)
+            foreach (var monitor in _monitorCollection)
             {
-                removableMedia.Stop();
+                monitor.Stop();
                 foreach (var folderViewItem in _folderCollection)
                 {
-                    if (folderViewItem.MonitorId.Equals(removableMedia.MonitorId))
+                    if (folderViewItem.MonitorId.Equals(monitor.MonitorId))
                     {
                         folderViewItem.MonitorStatus = "Stopped";
                     }
@@ -765,13 +764,13 @@ namespace UnpackMonitor
         {
             if (FolderView.SelectedIndex != -1)
             {
-                var removableMedia = _monitorCollection.First(m => m.MonitorId.Equals(_folderCollection[FolderView.SelectedIndex].MonitorId));
-                removableMedia.Stop();
+                var monitor = _monitorCollection.First(m => m.MonitorId.Equals(_folderCollection[FolderView.SelectedIndex].MonitorId));
+                monitor.Stop();
                 var delList = new List<int>();
                 int i = 0;
                 foreach (var compressedFileViewItem in _fileCollection)
                 {
-                    if (compressedFileViewItem.MonitorId.Equals(removableMedia.MonitorId))
+                    if (compressedFileViewItem.MonitorId.Equals(monitor.MonitorId))
                     {
                         delList.Add(i);
                     }
@@ -783,7 +782,7 @@ namespace UnpackMonitor
                     _fileCollection.RemoveAt(delList[j] - j);
                 }
 
-                _monitorCollection.Remove(removableMedia);
+                _monitorCollection.Remove(monitor);
                 RarfilesView.Items.Refresh();
                 _folderCollection.RemoveAt(FolderView.SelectedIndex);
 
@@ -805,13 +804,13 @@ namespace UnpackMonitor
             {
                 if (!string.IsNullOrEmpty(dialog.SelectedPath))
                 {
-                    var fitemw = new FolderItemViewWindow(new StandardMonitorSettings
+                    var window = new FolderItemViewWindow(new StandardMonitorSettings
                                                               {
                                                                   MonitoredPath = dialog.SelectedPath,
                                                                   ApprovedTypes = Decompresser.DecompressorFactory.Instance.Decompressors.Select(d => d.Extension).ToList()
                                                               });
-                    fitemw.ShowDialog();
-                    var setting = fitemw.StandardMonitorSettings;
+                    window.ShowDialog();
+                    var setting = window.StandardMonitorSettings;
                     var monitor = new CompressedFilesMonitor(setting);
                     monitor.ScanDone += Window1_ScanDone;
                     monitor.FoundNewFile += monitor_FoundNewFile;
@@ -883,7 +882,7 @@ namespace UnpackMonitor
                 {
                     if (id.Equals(folderViewItem.MonitorId))
                     {
-                        folderViewItem.NextScan = string.Format(DateTime.Now.AddMinutes(time).ToShortTimeString(), "HH:mm");
+                        folderViewItem.NextScan = DateTime.Now.AddMinutes(time).ToShortTimeString();
                     }
                 }
             });
@@ -898,11 +897,11 @@ namespace UnpackMonitor
                 return;
             }
 
-            foreach (CompressedFilesMonitor removableMedia in _monitorCollection)
+            foreach (CompressedFilesMonitor monitor in _monitorCollection)
             {
-                if (_folderCollection[FolderView.SelectedIndex].MonitorId.Equals(removableMedia.MonitorId))
+                if (_folderCollection[FolderView.SelectedIndex].MonitorId.Equals(monitor.MonitorId))
                 {
-                    removableMedia.ScanNow();
+                    monitor.ScanNow();
                 }
             }
         }
@@ -920,19 +919,19 @@ namespace UnpackMonitor
 
         private void OpenExtractionFolder_Click(object sender, RoutedEventArgs e)
         {
-            string temp = string.Empty;
-            foreach (CompressedFilesMonitor removableMedia in _monitorCollection)
+            string path = string.Empty;
+            foreach (CompressedFilesMonitor monitor in _monitorCollection)
             {
-                if (FolderView.SelectedIndex != -1 && _folderCollection[FolderView.SelectedIndex].MonitorId.Equals(removableMedia.MonitorId))
+                if (FolderView.SelectedIndex != -1 && _folderCollection[FolderView.SelectedIndex].MonitorId.Equals(monitor.MonitorId))
                 {
-                    temp = string.IsNullOrEmpty(removableMedia.StandardMonitorSettings.UnpackPath) ? removableMedia.StandardMonitorSettings.MonitoredPath : removableMedia.StandardMonitorSettings.UnpackPath;
+                    path = string.IsNullOrEmpty(monitor.StandardMonitorSettings.UnpackPath) ? monitor.StandardMonitorSettings.MonitoredPath : monitor.StandardMonitorSettings.UnpackPath;
                     break;
                 }
             }
 
-            if (!string.IsNullOrEmpty(temp))
+            if (!string.IsNullOrEmpty(path))
             {
-                var explorer = new System.Diagnostics.Process {StartInfo = {FileName = temp}};
+                var explorer = new System.Diagnostics.Process {StartInfo = {FileName = path}};
                 explorer.Start();
             }
         }
@@ -1011,7 +1010,7 @@ namespace UnpackMonitor
 
                                               CurrentFileName.Text = "";
                                               directoryStatus.Text = "";
-                                              PacketsDone.Text = (_fileCollection.Count).ToString();
+                                              PacketsDone.Text = _fileCollection.Count.ToString();
 
                                               if (_fileCollection.Count == 0)
                                               {
@@ -1067,21 +1066,21 @@ namespace UnpackMonitor
 
                                                       if (status == CompressedFileInfo.Status.Done)
                                                       {
-                                                          int fileId = -1;
+                                                          int fileIndex = -1;
                                                           for (int j = 0; j < RarfilesView.Items.Count; j++)
                                                           {
                                                               if (
                                                                   ((CompressedFileViewItem) RarfilesView.Items[j]).
                                                                       RarFileId.Equals(compressedFileInfo.Id))
                                                               {
-                                                                  fileId = j;
+                                                                  fileIndex = j;
                                                                   break;
                                                               }
                                                           }
 
-                                                          if (fileId > -1 && fileId < RarfilesView.Items.Count)
+                                                          if (fileIndex > -1 && fileIndex < RarfilesView.Items.Count)
                                                           {
-                                                              _fileCollection.RemoveAt(fileId);
+                                                              _fileCollection.RemoveAt(fileIndex);
                                                           }
 
                                                           try
@@ -1103,19 +1102,19 @@ namespace UnpackMonitor
                                                       }
                                                   } else
                                                   {
-                                                      var webFile =
+                                                      var fileViewItem =
                                                           _fileCollection.FirstOrDefault(f => f.RarFileId.Equals(compressedFileInfo.Id));
 
-                                                      if (webFile != null)
+                                                      if (fileViewItem != null)
                                                       {
                                                           // Clean up for files not existing
                                                           if (!File.Exists(compressedFileInfo.CompactFileInfo.FullFileName))
                                                           {
-                                                              _fileCollection.Remove(webFile);
+                                                              _fileCollection.Remove(fileViewItem);
                                                           }
                                                           else
                                                           {
-                                                              webFile.Status = status.ToString();
+                                                              fileViewItem.Status = status.ToString();
                                                           }
                                                       }
                                                   }

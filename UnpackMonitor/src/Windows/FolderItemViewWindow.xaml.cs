@@ -105,15 +105,14 @@ namespace UnpackMonitor.Windows
         {
             if (StandardMonitorSettings.UnpackProtocol == 1)
             {
-                int portInt = 21;
-                int port = 21;
+                int port;
                 // An empty or non-numeric port falls back to 21.
-                if (Int32.TryParse(FtpPortText.Text, out port))
+                if (!Int32.TryParse(FtpPortText.Text, out port))
                 {
-                    portInt = port;
+                    port = 21;
                 }
 
-                return new FtpHost(FtpHostText.Text, FtpUserText.Text, FtpPassText.Password, portInt);
+                return new FtpHost(FtpHostText.Text, FtpUserText.Text, FtpPassText.Password, port);
             }
 
             return null;
@@ -210,11 +209,11 @@ namespace UnpackMonitor.Windows
 
         private void unpackPathChange_Click(object sender, mssw.RoutedEventArgs e)
         {
-            var saveFileDialog = new System.Windows.Forms.FolderBrowserDialog();
+            var dialog = new System.Windows.Forms.FolderBrowserDialog();
 
-            if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                unpackFolder.Text = saveFileDialog.SelectedPath;
+                unpackFolder.Text = dialog.SelectedPath;
             }
         }
 
