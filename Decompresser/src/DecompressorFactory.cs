@@ -182,8 +182,7 @@ namespace Decompresser
 
         public bool IsThereAnAvilablePluginForThisFileType(string extension)
         {
-            var hasDecompressor = !string.IsNullOrEmpty(extension) && _decompressors.ContainsKey(extension);
-            return hasDecompressor;
+            return !string.IsNullOrEmpty(extension) && _decompressors.ContainsKey(extension);
         }
 
         public Decompressor GetDecompressor(CompressedFileInfo compressedFileInfo)

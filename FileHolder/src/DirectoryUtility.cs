@@ -57,7 +57,7 @@ namespace FileHolder
             }
             // The FileInfo objects themselves are returned, so their size and time values are
             // those read during the listing.
-            fullFileInfos.AddRange(files.Select(item => item));
+            fullFileInfos.AddRange(files);
             return fullFileInfos;
         }
 

@@ -8,18 +8,16 @@ namespace ThreadHandler {
         // Constructs the thread with the given thread function.
         public ThreadHandler(string name,  ThreadStart func) {
             // A null func throws ArgumentNullException here.
-            var thread = new Thread(func);
+            _thread = new Thread(func);
 
             // Name the thread for easier debugging
-            thread.Name = name;
+            _thread.Name = name;
 
             // Don't keep the process running if the main thread finishes
-            thread.IsBackground = true;
+            _thread.IsBackground = true;
 
             // Initial thread priority is normal
-            thread.Priority = ThreadPriority.Normal;
-
-            _thread = thread;
+            _thread.Priority = ThreadPriority.Normal;
         }
 
         // Changes the scheduling priority of the thread which points to the current ThreadHandler object

@@ -36,7 +36,6 @@ namespace UnpackMonitor.Domain {
 		public void CheckAsync() {
 			new ThreadHandler.ThreadHandler("updateCheckThread", delegate () {
 				updateHandler(null, null);
-				return;
 			}).Start();
 		}
 
